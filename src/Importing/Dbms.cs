@@ -1,0 +1,9 @@
+namespace ADBulkContacts.Common.Importing
+{
+    public enum Dbms
+    {
+        MicrosoftSql,
+        Oracle,
+        MySql
+    }
+}
