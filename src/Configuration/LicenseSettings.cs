@@ -191,6 +191,7 @@ namespace ADBulkContacts.Common.Configuration
                 if(rsaKey == null)
                     throw new ArgumentNullException("rsaKey");
                
+                CryptoConfig.AddAlgorithm(typeof(RijndaelManaged), EncryptedXml.XmlEncAES256Url);
                 var eXml = new EncryptedXml(Doc);            
                 eXml.AddKeyNameMapping(KeyName, rsaKey);
                 eXml.DecryptDocument();

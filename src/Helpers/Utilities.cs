@@ -237,7 +237,7 @@ namespace ADBulkContacts.Common.Helpers
                 return isLicenseValid;
             }
             var resp = JsonConvert.DeserializeObject<Response>(wc.DownloadString(
-                "http://licensing.example/wp/wp7/?dslm_action=dslm_activate&secret_key="
+                Properties.Settings.Default.LicenseServerUrl + "?dslm_action=dslm_activate&secret_key="
                 + Properties.Settings.Default.SecretKey + "&license_key=" + licenseKey + "&product_key=" + Properties.Settings.Default.ProductKey));
             if (resp.result.ToLower().Equals("success"))
             {

@@ -30,9 +30,7 @@ namespace ADBulkContacts.Common.Tracing
         {
             //Let's ensure the directories exist before we attempt to write to folder
             var directoryName = Path.GetDirectoryName(filePath);
-            // A bare file name yields an empty directory name, and Directory.Exists("") is false,
-            // so CreateDirectory("") would throw ArgumentException.
-            if (directoryName != null && !Directory.Exists(directoryName))
+            if (!string.IsNullOrEmpty(directoryName) && !Directory.Exists(directoryName))
             {
                 Directory.CreateDirectory(directoryName);
             }

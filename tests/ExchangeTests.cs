@@ -1,0 +1,82 @@
+using ADBulkContacts.Common.Exchange;
+using ADBulkContacts.Common.PS;
+using Xunit;
+
+namespace ADBulkContacts.Common.Tests;
+
+/// <summary>
+/// The PowerShell stand-in writes each command that it runs to standard output.
+/// </summary>
+public class ExchangeTests
+{
+    private static string[] CommandsRunBy(Action action)
+    {
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(output);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return output.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+    }
+
+    [Fact]
+    public void MailContactEnableUserForV2007AddsTheSnapInFirst()
+    {
+        var properties = new RemoteRunspaceProperties { ComputerName = "mail.example", Username = "admin", Password = "secret" };
+
+        var commands = CommandsRunBy(() => ExchangeUtilities.MailContactEnableUser("CN=Ann", "dc1.example", "ann@example.org", ExchangeVersion.V2007, properties));
+
+        Assert.Equal(new[]
+        {
+            "PS https://mail.example:443/PowerShell> Add-PSSnapin -Name 'Microsoft.Exchange.Management.PowerShell.Admin'",
+            "PS https://mail.example:443/PowerShell> Enable-MailContact -Identity 'CN=Ann' -ExternalEmailAddress 'ann@example.org' -DomainController 'dc1.example'"
+        }, commands);
+    }
+
+    [Fact]
+    public void MailContactEnableUserForV2013RunsOnTheExchangeShellUri()
+    {
+        var properties = new RemoteRunspaceProperties(ExchangeVersion.V2013) { ExchShellUri = "https://mail.example/powershell", Username = "admin", Password = "secret" };
+
+        var commands = CommandsRunBy(() => ExchangeUtilities.MailContactEnableUser("CN=Ann", "dc1.example", "ann@example.org", ExchangeVersion.V2013, properties));
+        var error = Assert.Throws<Exception>(() => ExchangeUtilities.MailContactEnableUser("CN=Ann", "dc1.example", "", ExchangeVersion.V2013, properties));
+
+        Assert.Equal(new[] { "PS https://mail.example/powershell> Enable-MailContact -Identity 'CN=Ann' -ExternalEmailAddress 'ann@example.org' -DomainController 'dc1.example'" }, commands);
+        Assert.Equal("Cannot bind argument to parameter 'ExternalEmailAddress' because it is an empty string.", error.Message);
+    }
+
+    [Fact]
+    public void ExecuteScriptJoinsTheErrorsOfAllRecords()
+    {
+        using var executer = new PowerShellScriptExecuter(null!);
+
+        var error = Assert.Throws<Exception>(() => executer.ExecuteScript("Write-Error First failed.\nWrite-Error Second failed."));
+
+        Assert.Equal("First failed. Second failed.", error.Message);
+    }
+
+    [Theory]
+    [InlineData("15.1", ExchangeVersion.V2016)]
+    [InlineData("15.0", ExchangeVersion.V2013)]
+    [InlineData("14.3", ExchangeVersion.V2010)]
+    [InlineData("8.3", ExchangeVersion.V2007)]
+    [InlineData("6.5", ExchangeVersion.V2003)]
+    public void ConvertExchangeVersionMapsTheServerVersion(string version, ExchangeVersion expected)
+    {
+        Assert.Equal(expected, ExchangeUtilities.ConvertExchangeVersion(new Version(version)));
+    }
+
+    [Fact]
+    public void ConvertExchangeVersionRefusesAnUnknownVersion()
+    {
+        var error = Assert.Throws<Exception>(() => ExchangeUtilities.ConvertExchangeVersion(new Version("9.0")));
+
+        Assert.Contains("9.0", error.Message);
+    }
+}
