@@ -27,7 +27,8 @@ public class CsvImportTests
         Assert.Equal(@"CN=Lee\, Bob,OU=Staff,DC=example,DC=org", table.Rows[0]["manager"]);
         Assert.Equal("Bob Lee", table.Rows[1]["name"]);
         Assert.Equal("bob@example.org", table.Rows[1]["mail"]);
-        Assert.Equal(DBNull.Value, table.Rows[1]["notes"]);
+        Assert.Equal("Says \"hi\"", table.Rows[1]["notes"]);
+        Assert.Equal(DBNull.Value, table.Rows[1]["manager"]);
         Assert.True(SpinWait.SpinUntil(() => { lock (reported) return reported.Count == 2; }, 5000));
         Assert.Equal(2, reported.Max());
     }

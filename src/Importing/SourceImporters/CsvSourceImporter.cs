@@ -75,10 +75,9 @@ namespace ADBulkContacts.Common.Importing.SourceImporters
                     for (var i = 0; i < fieldCount; i++)
                     {
                         var h = headers[i];
-                        // From the first field under a "manager" header on, the escape character
-                        // is set to '\0'. It is not restored for later fields or records.
-                        if (h.Equals("manager", StringComparison.OrdinalIgnoreCase))
-                            csv.Escape = '\0';
+                        // A field under a "manager" header is read without escape ('\0'), so the
+                        // backslashes of a distinguished name stay; other fields use SourceInfo.Escape.
+                        csv.Escape = h.Equals("manager", StringComparison.OrdinalIgnoreCase) ? '\0' : SourceInfo.Escape;
                         var val = csv[i];
                         if (string.IsNullOrEmpty(val))
                             row[h] = DBNull.Value;
