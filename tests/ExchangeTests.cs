@@ -40,15 +40,18 @@ public class ExchangeTests
     }
 
     [Fact]
-    public void MailContactEnableUserForV2013RunsOnTheExchangeShellUri()
+    public void MailContactEnableUserForV2013RunsOnTheExchangeShellUriAndLeavesOtherExecutersAlone()
     {
         var properties = new RemoteRunspaceProperties(ExchangeVersion.V2013) { ExchShellUri = "https://mail.example/powershell", Username = "admin", Password = "secret" };
+        var remote = new RemoteRunspaceProperties { ComputerName = "ex1.example", Port = 5986, Username = "admin", Password = "secret" };
 
         var commands = CommandsRunBy(() => ExchangeUtilities.MailContactEnableUser("CN=Ann", "dc1.example", "ann@example.org", ExchangeVersion.V2013, properties));
         var error = Assert.Throws<Exception>(() => ExchangeUtilities.MailContactEnableUser("CN=Ann", "dc1.example", "", ExchangeVersion.V2013, properties));
+        var later = CommandsRunBy(() => { using var executer = new PowerShellScriptExecuter(remote); executer.ExecuteScript("Get-Mailbox"); });
 
         Assert.Equal(new[] { "PS https://mail.example/powershell> Enable-MailContact -Identity 'CN=Ann' -ExternalEmailAddress 'ann@example.org' -DomainController 'dc1.example'" }, commands);
         Assert.Equal("Cannot bind argument to parameter 'ExternalEmailAddress' because it is an empty string.", error.Message);
+        Assert.Equal(new[] { "PS https://ex1.example:5986/PowerShell> Get-Mailbox" }, later);
     }
 
     [Fact]

@@ -18,10 +18,10 @@ namespace ADBulkContacts.Common.PS
         private PowerShell _powerShell;
         private Runspace _runspace;
         /// <summary>
-        /// Static, so it is shared by every instance; the two-argument constructor changes the
-        /// connection style for every executer opened afterwards.
+        /// The version given to this executer's two-argument constructor; it chooses how this
+        /// executer connects.
         /// </summary>
-        private static ExchangeVersion _exchangeVersion;
+        private ExchangeVersion _exchangeVersion;
 
         public RemoteRunspaceProperties RemoteRunspaceProperties { get; private set; }
 
@@ -126,7 +126,7 @@ namespace ADBulkContacts.Common.PS
             }
         }
 
-        private static WSManConnectionInfo GetWsManConnectionInfo(RemoteRunspaceProperties remoteRunspaceProperties)
+        private WSManConnectionInfo GetWsManConnectionInfo(RemoteRunspaceProperties remoteRunspaceProperties)
         {
             PSCredential adminCreds = new PSCredential(remoteRunspaceProperties.Username, SecurityUtils.ConvertToSecureString(remoteRunspaceProperties.Password));
 
