@@ -55,13 +55,14 @@ public class ExchangeTests
     }
 
     [Fact]
-    public void ExecuteScriptJoinsTheErrorsOfAllRecords()
+    public void ExecuteScriptJoinsTheErrorsOfAllRecordsAndTheNextCallStartsWithoutThem()
     {
         using var executer = new PowerShellScriptExecuter(null!);
 
         var error = Assert.Throws<Exception>(() => executer.ExecuteScript("Write-Error First failed.\nWrite-Error Second failed."));
 
         Assert.Equal("First failed. Second failed.", error.Message);
+        executer.ExecuteScript("Get-Mailbox");
     }
 
     [Theory]

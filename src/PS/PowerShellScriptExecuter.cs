@@ -56,6 +56,9 @@ namespace ADBulkContacts.Common.PS
 
         public void Open()
         {
+            // Opening again after Close releases the runspace and pipeline that Close left behind.
+            _powerShell?.Dispose();
+            _runspace?.Dispose();
             // With no remote properties the runspace is local, and the Exchange version is
             // ignored.
             if (this.RemoteRunspaceProperties != null)
@@ -87,9 +90,10 @@ namespace ADBulkContacts.Common.PS
             {
                 Open();
             }
-            // The shared pipeline still holds the previous call's command, so it is cleared first
-            // or that command would run again.
+            // The shared pipeline still holds the previous call's command and error records, so
+            // both are cleared first or that command would run again and its errors fail this call.
             _powerShell.Commands.Clear();
+            _powerShell.Streams.Error.Clear();
             _powerShell.AddScript(script);
             _powerShell.Invoke();
             HandleErrors();
@@ -102,6 +106,7 @@ namespace ADBulkContacts.Common.PS
                 Open();
             }
             _powerShell.Commands.Clear();
+            _powerShell.Streams.Error.Clear();
             _powerShell.Commands.AddCommand(command);
             _powerShell.Invoke();
             HandleErrors();

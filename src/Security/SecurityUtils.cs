@@ -22,20 +22,20 @@ namespace ADBulkContacts.Common.Security
             if (string.IsNullOrEmpty(plainText))
                 return null;
 
-            // LocalMachine scope means any account on this machine can decrypt the value, but
-            // another machine cannot. The entropy array has to be the same for encrypt and
+            // CurrentUser scope means only the account that encrypted the value can decrypt it,
+            // and another machine cannot. The entropy array has to be the same for encrypt and
             // decrypt.
             byte[] encryptedBytes =
                 System.Security.Cryptography.ProtectedData.Protect(
                 Encoding.Unicode.GetBytes(plainText),
                 Entropy,
-                System.Security.Cryptography.DataProtectionScope.LocalMachine);
+                System.Security.Cryptography.DataProtectionScope.CurrentUser);
 
             return Convert.ToBase64String(encryptedBytes);
         }
 
         /// <summary>
-        /// Only accepts Base64 text from EncryptString on the same machine. Anything else throws
+        /// Only accepts Base64 text from EncryptString by the same account. Anything else throws
         /// FormatException or CryptographicException.
         /// </summary>
         public static string DecryptString(string cypher)
@@ -47,7 +47,7 @@ namespace ADBulkContacts.Common.Security
                 System.Security.Cryptography.ProtectedData.Unprotect(
                 Convert.FromBase64String(cypher),
                 Entropy,
-                System.Security.Cryptography.DataProtectionScope.LocalMachine);
+                System.Security.Cryptography.DataProtectionScope.CurrentUser);
 
             // Uses Encoding.Unicode to match EncryptString. Changing the encoding on only one side
             // corrupts the text.

@@ -18,7 +18,7 @@ public static class ExcelReaderFactory
     public static ExcelReader CreateOpenXmlReader(Stream stream) => new(ExcelDataReader.ExcelReaderFactory.CreateOpenXmlReader(stream));
 }
 
-public class ExcelReader
+public class ExcelReader : IDisposable
 {
     private readonly ExcelDataReader.IExcelDataReader _reader;
 
@@ -52,4 +52,6 @@ public class ExcelReader
     }
 
     public void Close() => _reader.Close();
+
+    public void Dispose() => _reader.Dispose();
 }

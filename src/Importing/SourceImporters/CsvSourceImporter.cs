@@ -74,7 +74,7 @@ namespace ADBulkContacts.Common.Importing.SourceImporters
                     ReportProgress(csvDataTable.Rows.Count);
                     for (var i = 0; i < fieldCount; i++)
                     {
-                        var h = headers[i];
+                        var h = headers[i].Trim();
                         // A field under a "manager" header is read without escape ('\0'), so the
                         // backslashes of a distinguished name stay; other fields use SourceInfo.Escape.
                         csv.Escape = h.Equals("manager", StringComparison.OrdinalIgnoreCase) ? '\0' : SourceInfo.Escape;

@@ -38,7 +38,7 @@ public class ExcelSourceImporter : ISourceImporter
             var extension = Path.GetExtension(SourceInfo.FilePath);
             if (extension.Equals(".xls", StringComparison.OrdinalIgnoreCase))
             {
-                var excelReader = ExcelReaderFactory.CreateBinaryReader(stream);
+                using var excelReader = ExcelReaderFactory.CreateBinaryReader(stream);
                 // The first row becomes the column names. Only Tables[0] is returned, and any
                 // further sheets are dropped.
                 excelReader.IsFirstRowAsColumnNames = true;
@@ -48,7 +48,7 @@ public class ExcelSourceImporter : ISourceImporter
             }
             if (extension.Equals(".xlsx", StringComparison.OrdinalIgnoreCase))
             {
-                var excelReader = ExcelReaderFactory.CreateOpenXmlReader(stream);
+                using var excelReader = ExcelReaderFactory.CreateOpenXmlReader(stream);
                 excelReader.IsFirstRowAsColumnNames = true;
                 var dataTable = (excelReader.AsDataSet().Tables[0] ?? throw new Exception(Resources.ErrorExcelDoesNotContainTables));
                 excelReader.Close();

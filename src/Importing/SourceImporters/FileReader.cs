@@ -43,7 +43,7 @@ public static class FileReader
                 csvDataTable.Rows.Add(row);
                 for (var i = 0; i < fieldCount; i++)
                 {
-                    var h = headers[i];
+                    var h = headers[i].Trim();
                     var val = csv[i];
                     // Both missing fields (null) and empty strings become DBNull.
                     if (string.IsNullOrEmpty(val))
@@ -67,7 +67,7 @@ public static class FileReader
             var extension = Path.GetExtension(filePath);
             if (extension.Equals(".xls", StringComparison.OrdinalIgnoreCase))
             {
-                var excelReader = ExcelReaderFactory.CreateBinaryReader(stream);
+                using var excelReader = ExcelReaderFactory.CreateBinaryReader(stream);
                 excelReader.IsFirstRowAsColumnNames = true;
                 var dataTable = (excelReader.AsDataSet().Tables[0] ?? throw new Exception(Resources.ErrorExcelDoesNotContainTables));
                 excelReader.Close();
@@ -75,7 +75,7 @@ public static class FileReader
             }
             if (extension.Equals(".xlsx", StringComparison.OrdinalIgnoreCase))
             {
-                var excelReader = ExcelReaderFactory.CreateOpenXmlReader(stream);
+                using var excelReader = ExcelReaderFactory.CreateOpenXmlReader(stream);
                 excelReader.IsFirstRowAsColumnNames = true;
                 var dataTable = (excelReader.AsDataSet().Tables[0] ?? throw new Exception(Resources.ErrorExcelDoesNotContainTables));
                 excelReader.Close();
