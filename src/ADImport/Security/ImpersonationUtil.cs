@@ -59,12 +59,12 @@ namespace ADImport.Security
             // failure.
             if (loginSuccessful != 0)
             {
-                int norDuplicationSuccessful = DuplicateToken(
+                int duplicationSuccessful = DuplicateToken(
                     tokenHandle, 
                     securityImpersonation,
                     ref dupTokenHandle);
 
-                if (norDuplicationSuccessful != 0)
+                if (duplicationSuccessful != 0)
                 {
                     WindowsIdentity identity = new WindowsIdentity(dupTokenHandle);
 

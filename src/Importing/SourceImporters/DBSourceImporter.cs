@@ -72,25 +72,25 @@ namespace ADBulkContacts.Common.Importing.SourceImporters
                 case Dbms.MicrosoftSql:
                     using (var sqlConnection = new SqlConnection(conString))
                     {
-                        var sqlCommand = new SqlDataAdapter(string.Format(SelectCommandFormat, SourceInfo!.TableName), sqlConnection);
+                        var sqlDataAdapter = new SqlDataAdapter(string.Format(SelectCommandFormat, SourceInfo!.TableName), sqlConnection);
                         sqlConnection.Open();
-                        sqlCommand.Fill(table);
+                        sqlDataAdapter.Fill(table);
                     }
                     break;
                 case Dbms.Oracle:
                     using (var oracleConnection = new OracleConnection(conString))
                     {
-                        var oracleCommand = new OracleDataAdapter(string.Format(SelectCommandFormat, SourceInfo!.TableName), oracleConnection);
+                        var oracleDataAdapter = new OracleDataAdapter(string.Format(SelectCommandFormat, SourceInfo!.TableName), oracleConnection);
                         oracleConnection.Open();
-                        oracleCommand.Fill(table);
+                        oracleDataAdapter.Fill(table);
                     }
                     break;
                 case Dbms.MySql:
                     using (var mySqlConnection = new MySqlConnection(conString))
                     {
-                        var mySqlCommand = new MySqlDataAdapter(string.Format(SelectCommandFormat, SourceInfo!.TableName), mySqlConnection);
+                        var mySqlDataAdapter = new MySqlDataAdapter(string.Format(SelectCommandFormat, SourceInfo!.TableName), mySqlConnection);
                         mySqlConnection.Open();
-                        mySqlCommand.Fill(table);
+                        mySqlDataAdapter.Fill(table);
                     }
                     break;
             }
