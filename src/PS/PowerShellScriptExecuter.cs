@@ -126,8 +126,7 @@ namespace ADBulkContacts.Common.PS
                     message.AppendFormat("{0} ", err.Exception.Message);
                 }
                 // Only the first error record is kept as the inner exception.
-                var exception = new Exception(message.ToString().Trim(), _powerShell.Streams.Error[0].Exception);
-                throw exception;
+                throw new Exception(message.ToString().Trim(), _powerShell.Streams.Error[0].Exception);
             }
         }
 

@@ -86,7 +86,7 @@ public class RemoteRunspaceProperties
     public RemoteRunspaceProperties(ExchangeVersion version)
     {
         if (version.Equals(ExchangeVersion.V2013) || version.Equals(ExchangeVersion.V2016))
-            ExchShellUri = $"https://ExchangeServerName/powershell";
+            ExchShellUri = "https://ExchangeServerName/powershell";
         else
             ApplicationName = "/PowerShell";
         ShellUri = "http://schemas.microsoft.com/powershell/Microsoft.Exchange";

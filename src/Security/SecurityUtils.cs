@@ -51,8 +51,7 @@ namespace ADBulkContacts.Common.Security
 
             // Uses Encoding.Unicode to match EncryptString. Changing the encoding on only one side
             // corrupts the text.
-            var theString = Encoding.Unicode.GetString(clearBytes);
-            return theString;
+            return Encoding.Unicode.GetString(clearBytes);
         }
 
         /// <summary>

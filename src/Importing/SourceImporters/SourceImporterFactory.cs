@@ -9,14 +9,12 @@ public static class SourceImporterFactory
     public static ISourceImporter? Create(SourceInfo sourceInfo)
     {
         ISourceImporter? importer = null;
-        {
-            if (sourceInfo is CSVSourceInfo csvSourceInfo)
-                importer = new CsvSourceImporter(csvSourceInfo);
-            else if (sourceInfo is ExcelSourceInfo excelSourceInfo)
-                importer = new ExcelSourceImporter(excelSourceInfo);
-            else if (sourceInfo is DBSourceInfo dbSourceInfo)
-                importer = new DBSourceImporter(dbSourceInfo);
-        }
+        if (sourceInfo is CSVSourceInfo csvSourceInfo)
+            importer = new CsvSourceImporter(csvSourceInfo);
+        else if (sourceInfo is ExcelSourceInfo excelSourceInfo)
+            importer = new ExcelSourceImporter(excelSourceInfo);
+        else if (sourceInfo is DBSourceInfo dbSourceInfo)
+            importer = new DBSourceImporter(dbSourceInfo);
         return importer;
     }
 }
